@@ -10,8 +10,7 @@ namespace HackMasterProApp
 {
     /// <summary>
     /// Static helpers behind the toolbox buttons. Every public entry point catches its own failures
-    /// and reports them in a message box, except OuvrirGodMode, so a button click never throws into
-    /// the form.
+    /// and reports them in a message box, so a button click never throws into the form.
     /// </summary>
     public static class ActionsSysteme
     {
@@ -170,12 +169,18 @@ namespace HackMasterProApp
         }
 
         /// <summary>
-        /// Opens the shell folder with that CLSID through Explorer. This method has no try/catch,
-        /// so a failure to start propagates to the caller.
+        /// Opens the shell folder with that CLSID through Explorer.
         /// </summary>
         public static void OuvrirGodMode()
         {
-            Process.Start(new ProcessStartInfo("explorer.exe", "shell:::{ED7BA470-8E54-465E-825C-99712043E01C}") { UseShellExecute = true });
+            try
+            {
+                Process.Start(new ProcessStartInfo("explorer.exe", "shell:::{ED7BA470-8E54-465E-825C-99712043E01C}") { UseShellExecute = true });
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Impossible d'ouvrir le God Mode :\n" + ex.Message, "HackMaster Pro", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         public static void ResetBarreDesTaches()
@@ -209,8 +214,8 @@ namespace HackMasterProApp
         /// </summary>
         public static string NettoyerFichiersTemporaires(bool viderCorbeille)
         {
-            // The total only counts files whose deletion succeeded at the top level. Nested files
-            // are counted before deletion, inside SupprimerDossierRecursif.
+            // The total only counts files whose deletion succeeded, at the top level and inside
+            // SupprimerDossierRecursif.
             long totalOctetsLiberes = 0;
             int filesDeleted = 0;
 
@@ -248,9 +253,8 @@ namespace HackMasterProApp
                         try
                         {
                             SupprimerDossierRecursif(dir, ref totalOctetsLiberes);
-                            // Each top-level folder counts as one item, whether or not it was
-                            // fully emptied.
-                            filesDeleted++;
+                            // A top-level folder counts as one item only once it is gone.
+                            if (!Directory.Exists(dir.FullName)) filesDeleted++;
                         }
                         catch (IOException) { /* Dossier partagé ou verrouillé */ }
                         catch (UnauthorizedAccessException) { }
@@ -283,9 +287,8 @@ namespace HackMasterProApp
             {
                 foreach (FileInfo f in dir.GetFiles())
                 {
-                    // The size is added before Delete, so a file that fails to delete is still
-                    // counted as freed.
-                    try { octetsLibere += f.Length; f.Delete(); }
+                    // The size is added only once Delete succeeded.
+                    try { long taille = f.Length; f.Delete(); octetsLibere += taille; }
                     catch (IOException) { } catch (UnauthorizedAccessException) { }
                 }
                 foreach (DirectoryInfo sub in dir.GetDirectories())
@@ -322,8 +325,9 @@ namespace HackMasterProApp
         public static void ReparerLecteurChkdsk(string lecteur)
         {
             if (string.IsNullOrWhiteSpace(lecteur)) return;
-            // Keeps the first two characters, for example "D:\\" becomes "D:". Input shorter than
-            // 2 characters makes Substring throw, and this is not caught here.
+            // Keeps the first two characters, for example "D:\\" becomes "D:". Shorter input is
+            // not a drive and returns.
+            if (lecteur.Trim().Length < 2) return;
             string driveLetter = lecteur.Trim().Substring(0, 2);
             // Only the letter-colon form is accepted, which keeps arbitrary text out of the cmd
             // line.

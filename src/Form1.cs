@@ -22,7 +22,7 @@ namespace HackMasterProApp
 
         // 📦 NUMÉRO DE VERSION ACTUEL DE L'APP (.EXE)
         private const string VERSION_EXE = "1.1.1";
-        private const string URL_VERCEL_VERSION = "https://app-portal.example/version.txt";
+        private static readonly string URL_VERCEL_VERSION = Environment.GetEnvironmentVariable("HACKMASTER_URL_MAJ") ?? "https://app-portal.example/version.txt";
 
         private System.ComponentModel.IContainer components = null;
 
@@ -52,7 +52,7 @@ namespace HackMasterProApp
             try
             {
                 string exePathReel = Application.ExecutablePath;
-                if (exePathReel.Contains(@"\bin\Debug\", StringComparison.OrdinalIgnoreCase)) return;
+                if (exePathReel.IndexOf(@"\bin\Debug\", StringComparison.OrdinalIgnoreCase) >= 0) return;
 
                 string menuStartPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "Programs", "HackMaster Pro.lnk");
                 string bureauPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "HackMaster Pro.lnk");
@@ -235,7 +235,7 @@ $Shortcut2.Save();";
                         string scriptMaj = Path.Combine(Path.GetTempPath(), "maj_hackmaster.bat");
 
                         byte[] fichierExe = await client.GetByteArrayAsync(urlExeDistant);
-                        await File.WriteAllBytesAsync(exeNouveau, fichierExe);
+                        File.WriteAllBytes(exeNouveau, fichierExe);
 
                         string contenuBat = $@"@echo off
 timeout /t 2 /nobreak >nul
