@@ -5,7 +5,6 @@
 // page posterait avec window.chrome.webview.postMessage.
 using System;
 using System.Drawing;
-using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -57,8 +56,6 @@ namespace Microsoft.Web.WebView2.WinForms
 
         public void NavigateToString(string html) => CoreWebView2?.NavigateToString(html);
 
-        internal void Dessiner() { if (IsHandleCreated) BeginInvoke(new Action(Invalidate)); }
-
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
@@ -88,7 +85,7 @@ namespace Microsoft.Web.WebView2.Core
         {
             controle.Source = new Uri(uri);
             Console.WriteLine("[WebView2] Navigate " + uri);
-            controle.Dessiner();
+            controle.Invalidate();
             controle.BeginInvoke(new Action(() => NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs())));
         }
 

@@ -53,9 +53,10 @@ namespace HackMasterProApp.Tests
                 await Ui.Attendre(() => Ui.Dialogues.Count == 2, "la question puis la fin");
             }
             Assert.Contains("• Nouvelle version : v9.9.9", Ui.Dialogues[0]);
-            Assert.Equal(nouvelExe, File.ReadAllBytes(Path.Combine(Path.GetTempPath(), "HackMasterPro_New.exe")));
+            string exeNouveau = Path.Combine(Path.GetTempPath(), "HackMasterPro_New.exe");
+            Assert.Equal(nouvelExe, File.ReadAllBytes(exeNouveau));
             string bat = File.ReadAllText(Path.Combine(Path.GetTempPath(), "maj_hackmaster.bat"));
-            Assert.Contains($"move /y \"{Path.Combine(Path.GetTempPath(), "HackMasterPro_New.exe")}\" \"{Application.ExecutablePath}\" >nul", bat);
+            Assert.Contains($"move /y \"{exeNouveau}\" \"{Application.ExecutablePath}\" >nul", bat);
             Assert.Contains($"start \"\" \"{Application.ExecutablePath}\"", bat);
             // Lancer un .bat est l'affaire de Windows : ailleurs, le code finit dans son catch.
             Assert.StartsWith("Impossible de vérifier la mise à jour", Ui.Dialogues[1]);

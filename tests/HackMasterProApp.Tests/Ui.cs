@@ -69,7 +69,7 @@ namespace HackMasterProApp.Tests
             Directory.Exists(Path.Combine(dossier, "stubs")) ? dossier : TrouverRacine(Path.GetDirectoryName(dossier.TrimEnd('/'))!);
 
         public static string Journal => File.Exists(journal) ? File.ReadAllText(journal) : "";
-        public static string Sortie { get { lock (sortie) return sortie.ToString(); } }
+        public static string Sortie => sortie.ToString();
 
         /// <summary>Lance le test sur le fil d'interface, après avoir vidé les traces du précédent.</summary>
         public static void Executer(Func<Task> test)
@@ -78,7 +78,7 @@ namespace HackMasterProApp.Tests
             invocateur.Value.Invoke(new Action(() =>
             {
                 Dialogues.Clear(); Reponses.Clear(); Erreurs.Clear(); File.Delete(journal);
-                lock (sortie) sortie.GetStringBuilder().Clear();
+                sortie.GetStringBuilder().Clear();
                 tache = test();
             }));
             if (!tache.Wait(TimeSpan.FromSeconds(60))) throw new TimeoutException("Le test n'a pas fini en 60 s.");
