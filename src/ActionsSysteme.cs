@@ -375,8 +375,11 @@ namespace HackMasterProApp
                     {
                         // /E copies subfolders, including empty ones. /R:1 /W:1 limits retries on
                         // locked files to one retry after one second instead of robocopy's long
-                        // defaults.
-                        ExecuterEnAdmin("cmd.exe", $"/k robocopy \"{fbdSource.SelectedPath}\" \"{fbdDest.SelectedPath}\" /E /R:1 /W:1", false);
+                        // defaults. The trailing backslash of a drive root such as "E:\" would
+                        // escape the closing quote: it is doubled, and robocopy reads one back.
+                        string source = fbdSource.SelectedPath.EndsWith("\\") ? fbdSource.SelectedPath + "\\" : fbdSource.SelectedPath;
+                        string destination = fbdDest.SelectedPath.EndsWith("\\") ? fbdDest.SelectedPath + "\\" : fbdDest.SelectedPath;
+                        ExecuterEnAdmin("cmd.exe", $"/k robocopy \"{source}\" \"{destination}\" /E /R:1 /W:1", false);
                     }
                 }
             }

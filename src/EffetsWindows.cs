@@ -23,6 +23,7 @@ namespace HackMasterProApp
 
         private Form? overlayBureau;
         private WebView2? webViewOverlay;
+        private TaskCompletionSource<bool>? overlayCharge;
 
         private Timer? timerSeisme;
         private Timer? timerCurseur;
@@ -43,7 +44,7 @@ namespace HackMasterProApp
 
         /// <summary>
         /// Creates the shared overlay once, sized to the whole virtual desktop across all monitors.
-        /// Later calls only resize it to follow monitor changes.
+        /// Later calls resize it to follow monitor changes, and wait until its page has loaded.
         /// </summary>
         private async Task AssurerOverlayMultiEcrans()
         {
@@ -52,6 +53,7 @@ namespace HackMasterProApp
             if (overlayBureau != null && !overlayBureau.IsDisposed)
             {
                 overlayBureau.Bounds = bounds;
+                await overlayCharge!.Task;
                 return;
             }
 
@@ -67,6 +69,7 @@ namespace HackMasterProApp
                 Opacity = 0.78,
                 Enabled = false
             };
+            TaskCompletionSource<bool> charge = overlayCharge = new TaskCompletionSource<bool>();
 
             webViewOverlay = new WebView2 { Dock = DockStyle.Fill, DefaultBackgroundColor = Color.Transparent };
             overlayBureau.Controls.Add(webViewOverlay);
@@ -184,11 +187,11 @@ namespace HackMasterProApp
 </script>
 </body>
 </html>";
-            // The short delay gives the page time to define setMatrix and setBubbles before
-            // callers run scripts. There is no load event, so a slower load could miss that
-            // window.
+            // Callers run their scripts once the page has loaded and defined setMatrix and
+            // setBubbles.
+            webViewOverlay.CoreWebView2.NavigationCompleted += (s, e) => charge.TrySetResult(true);
             webViewOverlay.NavigateToString(htmlOverlay);
-            await Task.Delay(180);
+            await charge.Task;
         }
 
         /// <summary>
@@ -220,6 +223,8 @@ namespace HackMasterProApp
             }
 
             await AssurerOverlayMultiEcrans();
+            // A toggle-off during the wait wins, and may have closed the overlay.
+            if (!matrixActif) return;
             // The matrix forces 0.78. The bubbles use 0.92 only when the matrix is off.
             overlayBureau.Opacity = 0.78;
             await webViewOverlay.CoreWebView2.ExecuteScriptAsync("setMatrix(true);");
@@ -237,6 +242,7 @@ namespace HackMasterProApp
             }
 
             await AssurerOverlayMultiEcrans();
+            if (!bullesActives) return;
             if (!matrixActif) overlayBureau.Opacity = 0.92;
             await webViewOverlay.CoreWebView2.ExecuteScriptAsync("setBubbles(true);");
         }
@@ -384,6 +390,8 @@ namespace HackMasterProApp
             }
 
             Form[] popups = new Form[8];
+            // One font for the eight labels, disposed at the end: closing a label keeps its font.
+            Font police = new Font("Impact", 15f);
             for (int i = 0; i < 8; i++)
             {
                 Form f = new Form
@@ -400,7 +408,7 @@ namespace HackMasterProApp
                     Text = "💥 AVION DÉTRUIT 💥\n" + motif,
                     Dock = DockStyle.Fill,
                     TextAlign = ContentAlignment.MiddleCenter,
-                    Font = new Font("Impact", 15f),
+                    Font = police,
                     ForeColor = Color.DarkRed
                 });
                 f.Show();
@@ -414,6 +422,7 @@ namespace HackMasterProApp
             {
                 if (!f.IsDisposed) f.Close();
             }
+            police.Dispose();
         }
     }
 }

@@ -210,6 +210,7 @@ $Shortcut2.Save();";
 
         private async Task VerifierMiseAJourDepuisVercel(bool afficherSiDejaAJour)
         {
+            bool majAcceptee = false;
             try
             {
                 using var client = new HttpClient();
@@ -230,11 +231,14 @@ $Shortcut2.Save();";
 
                     if (result == DialogResult.Yes)
                     {
+                        majAcceptee = true;
                         string exeActuel = Application.ExecutablePath;
                         string exeNouveau = Path.Combine(Path.GetTempPath(), "HackMasterPro_New.exe");
                         string scriptMaj = Path.Combine(Path.GetTempPath(), "maj_hackmaster.bat");
 
-                        byte[] fichierExe = await client.GetByteArrayAsync(urlExeDistant);
+                        // Les 6 s ne valent que pour version.txt : l'exe a son propre client, au délai par défaut.
+                        using var clientTelechargement = new HttpClient();
+                        byte[] fichierExe = await clientTelechargement.GetByteArrayAsync(urlExeDistant);
                         File.WriteAllBytes(exeNouveau, fichierExe);
 
                         string contenuBat = $@"@echo off
@@ -255,8 +259,8 @@ del ""%~f0""";
             }
             catch
             {
-                // Si on est lancé par bouton manuel, on affiche l'erreur réseau. Si au lancement, on reste silencieux.
-                if (afficherSiDejaAJour)
+                // Si on est lancé par bouton manuel, ou si la mise à jour a été acceptée, on affiche l'erreur. Sinon, au lancement, on reste silencieux.
+                if (afficherSiDejaAJour || majAcceptee)
                 {
                     MessageBox.Show("Impossible de vérifier la mise à jour pour le moment.\nVérifie ta connexion Internet ou que 'version.txt' est bien en ligne sur app-portal.example.",
                         "Serveur de mise à jour", MessageBoxButtons.OK, MessageBoxIcon.Warning);

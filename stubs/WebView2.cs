@@ -26,8 +26,9 @@ namespace Microsoft.Web.WebView2.WinForms
             if (coeurPret == null)
             {
                 coeurPret = new TaskCompletionSource<bool>();
-                if (IsHandleCreated) CreerCoeur();
-                else HandleCreated += (s, e) => CreerCoeur();
+                // Comme le vrai moteur, le cœur n'est prêt qu'après coup, jamais pendant l'appel.
+                if (IsHandleCreated) BeginInvoke(new Action(CreerCoeur));
+                else HandleCreated += (s, e) => BeginInvoke(new Action(CreerCoeur));
             }
             return coeurPret.Task;
         }

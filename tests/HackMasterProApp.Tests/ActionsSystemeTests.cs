@@ -139,10 +139,11 @@ namespace HackMasterProApp.Tests
         [Fact]
         public void SSD_ROBOCOPY_copie_la_source_choisie_vers_la_destination_choisie() => Ui.AvecFenetre(async fenetre =>
         {
-            Ui.Reponses.Enqueue("/media/cle");
+            // La racine d'une clé : sa barre finale ne doit pas avaler le guillemet qui la suit.
+            Ui.Reponses.Enqueue(@"E:\");
             Ui.Reponses.Enqueue("/srv/sauvegarde");
             Ui.Poster(fenetre, "SSD_ROBOCOPY|");
-            await Ui.Attendre(() => Ui.Journal.Contains("cmd.exe /k robocopy /media/cle /srv/sauvegarde /E /R:1 /W:1"), "robocopy");
+            await Ui.Attendre(() => Ui.Journal.Contains(@"cmd.exe /k robocopy E:\ /srv/sauvegarde /E /R:1 /W:1"), "robocopy");
         });
     }
 }

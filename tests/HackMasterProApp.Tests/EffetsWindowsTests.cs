@@ -49,16 +49,16 @@ namespace HackMasterProApp.Tests
         [Fact]
         public void FX_MATRIX_et_FX_BUBBLES_CSS_partagent_un_calque_ferme_quand_les_deux_sont_eteints() => Ui.AvecFenetre(async fenetre =>
         {
+            // Les bulles arrivent quand le calque de la matrice attend encore son moteur.
             Ui.Poster(fenetre, "FX_MATRIX|ON");
-            await Ui.Attendre(() => Ui.Sortie.Contains("setMatrix(true);"), "setMatrix(true);");
+            Ui.Poster(fenetre, "FX_BUBBLES_CSS|ON");
+            await Ui.Attendre(() => Ui.Sortie.Contains("setMatrix(true);") && Ui.Sortie.Contains("setBubbles(true);"), "setMatrix(true); et setBubbles(true);");
             Form calque = Autres(fenetre).Single();
             Assert.True(calque.TopMost);
             Assert.Equal(SystemInformation.VirtualScreen, calque.Bounds);
             Assert.Contains("SetWindowLong", Ui.Journal);
             Assert.Contains(" -20 0x80020", Ui.Journal);
 
-            Ui.Poster(fenetre, "FX_BUBBLES_CSS|ON");
-            await Ui.Attendre(() => Ui.Sortie.Contains("setBubbles(true);"), "setBubbles(true);");
             Ui.Poster(fenetre, "FX_MATRIX|OFF");
             await Ui.Attendre(() => Ui.Sortie.Contains("setMatrix(false);"), "setMatrix(false);");
             Assert.False(calque.IsDisposed);
@@ -67,6 +67,13 @@ namespace HackMasterProApp.Tests
             // Le calque est fermé et oublié. (Mono, lui, ignore Close() sur une fenêtre désactivée.)
             object effets = typeof(Form1).GetField("effets", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(fenetre);
             Assert.Null(typeof(EffetsWindows).GetField("overlayBureau", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(effets));
+
+            // Éteinte avant que son nouveau calque soit prêt, la matrice ne se rallume pas.
+            Ui.Poster(fenetre, "FX_MATRIX|ON");
+            Ui.Poster(fenetre, "FX_MATRIX|OFF");
+            await Ui.Attendre(() => Ui.Sortie.Split(new[] { "Navigate about:blank" }, StringSplitOptions.None).Length == 3, "le second calque chargé");
+            await Task.Delay(100);
+            Assert.Single(Ui.Sortie.Split('\n'), l => l.Contains("setMatrix(true);"));
             Assert.Empty(Ui.Erreurs);
         });
 

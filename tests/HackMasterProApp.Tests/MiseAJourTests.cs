@@ -23,6 +23,8 @@ namespace HackMasterProApp.Tests
                 while (serveur.IsListening)
                 {
                     var ctx = await serveur.GetContextAsync();
+                    // L'exe met plus que les 6 s permises à la vérification de version.
+                    if (ctx.Request.Url.AbsolutePath != "/version.txt") await Task.Delay(6500);
                     byte[] corps = ctx.Request.Url.AbsolutePath == "/version.txt"
                         ? Encoding.UTF8.GetBytes($"{version}|http://127.0.0.1:{Ui.PortMaj}/HackMasterProApp.exe\n") : nouvelExe;
                     ctx.Response.OutputStream.Write(corps, 0, corps.Length);
@@ -50,7 +52,7 @@ namespace HackMasterProApp.Tests
             {
                 Ui.Reponses.Enqueue(DialogResult.Yes);
                 Ui.Poster(fenetre, "CHECK_UPDATE|");
-                await Ui.Attendre(() => Ui.Dialogues.Count == 2, "la question puis la fin");
+                await Ui.Attendre(() => Ui.Dialogues.Count == 2, "la question puis la fin", 15000);
             }
             Assert.Contains("• Nouvelle version : v9.9.9", Ui.Dialogues[0]);
             string exeNouveau = Path.Combine(Path.GetTempPath(), "HackMasterPro_New.exe");
