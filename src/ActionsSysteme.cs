@@ -217,7 +217,7 @@ namespace HackMasterProApp
             // The total only counts files whose deletion succeeded, at the top level and inside
             // SupprimerDossierRecursif.
             long totalOctetsLiberes = 0;
-            int filesDeleted = 0;
+            int elementsSupprimes = 0;
 
             string[] cheminsTemp = new string[]
             {
@@ -242,7 +242,7 @@ namespace HackMasterProApp
                             // The size is read before Delete because FileInfo.Length throws once
                             // the file is gone.
                             totalOctetsLiberes += taille;
-                            filesDeleted++;
+                            elementsSupprimes++;
                         }
                         catch (IOException) { /* Fichier verrouillé ou utilisé */ }
                         catch (UnauthorizedAccessException) { }
@@ -254,7 +254,7 @@ namespace HackMasterProApp
                         {
                             SupprimerDossierRecursif(dir, ref totalOctetsLiberes);
                             // A top-level folder counts as one item only once it is gone.
-                            if (!Directory.Exists(dir.FullName)) filesDeleted++;
+                            if (!Directory.Exists(dir.FullName)) elementsSupprimes++;
                         }
                         catch (IOException) { /* Dossier partagé ou verrouillé */ }
                         catch (UnauthorizedAccessException) { }
@@ -273,7 +273,7 @@ namespace HackMasterProApp
             // Example: 5,242,880 bytes / 1,048,576 gives 5 MB. The result is rounded to 2
             // decimals.
             double megaOctets = Math.Round(totalOctetsLiberes / (1024.0 * 1024.0), 2);
-            return $"Nettoyage terminé :\n• {filesDeleted} éléments temporaires purgés\n• {megaOctets} Mo d'espace libéré immédiatement.";
+            return $"Nettoyage terminé :\n• {elementsSupprimes} éléments temporaires purgés\n• {megaOctets} Mo d'espace libéré immédiatement.";
         }
 
         /// <summary>

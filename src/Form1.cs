@@ -273,9 +273,9 @@ del ""%~f0""";
             if (e.Source?.StartsWith("https://hackmaster.exe/", StringComparison.OrdinalIgnoreCase) != true) return;
             string message = e.TryGetWebMessageAsString();
             if (string.IsNullOrEmpty(message)) return;
-            string[] components = message.Split(new char[] { '|' }, 2);
-            string action = components[0];
-            string valeur = components.Length > 1 ? components[1] : "";
+            string[] parties = message.Split(new char[] { '|' }, 2);
+            string action = parties[0];
+            string valeur = parties.Length > 1 ? parties[1] : "";
 
             switch (action)
             {
