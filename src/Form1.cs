@@ -33,8 +33,8 @@ namespace HackMasterProApp
             // --- CRÉATION AUTOMATIQUE DE version.txt À CÔTÉ DE L'EXE ---
             try
             {
-                string pathWebsite = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "version.txt");
-                System.IO.File.WriteAllText(pathWebsite, $"{VERSION_EXE}|https://app-portal.example/HackMasterProApp.exe");
+                string pathWebsite = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "version.txt");
+                File.WriteAllText(pathWebsite, $"{VERSION_EXE}|https://app-portal.example/HackMasterProApp.exe");
             }
             catch { }
 
@@ -254,7 +254,7 @@ del ""%~f0""";
                 }
                 else if (afficherSiDejaAJour)
                 {
-                    MessageBox.Show($"✅ Ton application HackMaster Pro est déjà à jour (v1.1.1) !", "Aucune mise à jour", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    MessageBox.Show($"✅ Ton application HackMaster Pro est déjà à jour (v{VERSION_EXE}) !", "Aucune mise à jour", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
             }
             catch
@@ -652,7 +652,7 @@ del ""%~f0""";
                     `;
                     gridDivers.prepend(cardGame);
 
-                    // ---> ICI : Carte de Mise à jour de l'application dans l'onglet Divers <---
+                    // Carte de Mise à jour de l'application dans l'onglet Divers
                     const cardUpdate = document.createElement('div');
                     cardUpdate.className = 'hack-card';
                     cardUpdate.innerHTML = `
