@@ -23,9 +23,10 @@ namespace HackMasterProApp.Tests
                 while (serveur.IsListening)
                 {
                     var ctx = await serveur.GetContextAsync();
+                    bool estVersion = ctx.Request.Url.AbsolutePath == "/version.txt";
                     // L'exe met plus que les 6 s permises à la vérification de version.
-                    if (ctx.Request.Url.AbsolutePath != "/version.txt") await Task.Delay(6500);
-                    byte[] corps = ctx.Request.Url.AbsolutePath == "/version.txt"
+                    if (!estVersion) await Task.Delay(6500);
+                    byte[] corps = estVersion
                         ? Encoding.UTF8.GetBytes($"{version}|http://127.0.0.1:{Ui.PortMaj}/HackMasterProApp.exe\n") : nouvelExe;
                     ctx.Response.OutputStream.Write(corps, 0, corps.Length);
                     ctx.Response.Close();
