@@ -61,7 +61,7 @@ namespace HackMasterProApp.Tests
             }) { IsBackground = true };
             fil.SetApartmentState(ApartmentState.STA);
             fil.Start();
-            pret.Wait();
+            if (!pret.Wait(TimeSpan.FromSeconds(30))) throw new TimeoutException("Le fil d'interface n'a pas démarré en 30 s (affichage X ?).");
             return controle;
         }
 
